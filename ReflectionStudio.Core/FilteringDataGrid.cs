@@ -1,0 +1,11 @@
+using System.Windows.Controls;
+
+namespace Labs.Filtering
+{
+    /// <summary>
+    /// The grid the screens list their tables in.
+    /// </summary>
+    public class FilteringDataGrid : DataGrid
+    {
+    }
+}
