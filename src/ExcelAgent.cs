@@ -60,7 +60,8 @@ namespace ExcelX.ExcelLib
         /// </summary>
         public string GetRangeValue(int rowStart, int rowEnd, int columnStart, int columnEnd)
         {
-            return Convert.ToString(sheet.Range[sheet.Cells[rowStart, columnStart], sheet.Cells[rowEnd, columnEnd]].Text);
+            object text = sheet.Range[sheet.Cells[rowStart, columnStart], sheet.Cells[rowEnd, columnEnd]].Text;
+            return Convert.ToString(text);
         }
 
         public void HideRows(int rowStart, int columnStart, int rowEnd, int columnEnd)

@@ -126,9 +126,7 @@ namespace WPFExcelReport
             exAgent.strExcelFile                   = strExcelFile;
 
             string strNewSheetName                 ;
-            // Month and day are not zero-padded, so 2024-01-05 gives "202415", and different dates
-            // can share one name.
-            strNewSheetName                        = DateTime.Now.Year.ToString() + DateTime.Now.Month.ToString() + DateTime.Now.Day.ToString();
+            strNewSheetName                        = DateTime.Now.Year.ToString() + DateTime.Now.Month.ToString("00") + DateTime.Now.Day.ToString("00");
             exFilePath                             = @"Warehouse\每日成品布进仓" + strNewSheetName + ".xls";
             xlsSheeName                            = strNewSheetName;
             exAgent.CreateNewSheet(exFilePath , Standard , xlsSheeName, "");
