@@ -96,7 +96,6 @@ namespace ExcelStub
 
         public string Name
         {
-            get { return sheet.SheetName; }
             set { book.SetSheetName(book.GetSheetIndex(sheet), value); }
         }
 

@@ -77,6 +77,11 @@ public class VKPOSDataTests
         Assert.Equal("V", user.Rows[0]["HRSPRKZ"].ToString().Trim());
         Assert.Equal("LiNa", user.Rows[0]["HRVNAME"].ToString().Trim() + user.Rows[0]["HRNNAME"].ToString().Trim());
         Assert.Empty(data.LogIn("00", "LI      ", Password("wrong")).Tables[0].Rows);
+
+        // A database that fails the command gives no table, which btnLogIn_Click checks for.
+        string empty = Path.GetTempFileName();
+        data = new VKPOSData(new OracleConnection(), new IntexReptServBLClient(empty), "LI");
+        Assert.Equal(0, data.LogIn("00", "LI      ", Password("li02")).Tables.Count);
     }
 
     [Fact]
