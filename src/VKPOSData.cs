@@ -312,8 +312,9 @@ namespace WPFExcelReport
                 if (aupos == "000")
                 {
                     dwVKPOS["KTXTIPIND"] = iNumber;
-                    cmd.CommandText = "UPDATE VKKOPF SET VKKBESTTEXT='F' WHERE VKKAUFKRS=:VKKAUFKRS AND  VKKAUFLFD=:VKKAUFLFD";
+                    cmd.CommandText = "UPDATE VKKOPF SET VKKBESTTEXT='F' WHERE VKKMANDANT=:VKKMANDANT AND VKKAUFKRS=:VKKAUFKRS AND  VKKAUFLFD=:VKKAUFLFD";
                     cmd.Parameters.Clear();
+                    cmd.Parameters.Add("VKKMANDANT", OracleType.Char).Value = dwVKPOS["VKPMANDANT"].ToString();
                     cmd.Parameters.Add("VKKAUFKRS", OracleType.Char).Value = aukrs;
                     cmd.Parameters.Add("VKKAUFLFD", OracleType.Char).Value = aulfd;
                     this.Connect2Proxy(cmd);
@@ -321,8 +322,9 @@ namespace WPFExcelReport
                 else
                 {
                     dwVKPOS["PTXTIPIND"] =  iNumber;
-                    cmd.CommandText = "UPDATE VKPOS SET VKPBESTTEXT='F' WHERE VKPAUFKRS=:VKPAUFKRS AND  VKPAUFLFD=:VKPAUFLFD AND VKPAUFPOS=:VKPAUFPOS";
+                    cmd.CommandText = "UPDATE VKPOS SET VKPBESTTEXT='F' WHERE VKPMANDANT=:VKPMANDANT AND VKPAUFKRS=:VKPAUFKRS AND  VKPAUFLFD=:VKPAUFLFD AND VKPAUFPOS=:VKPAUFPOS";
                     cmd.Parameters.Clear();
+                    cmd.Parameters.Add("VKPMANDANT", OracleType.Char).Value = dwVKPOS["VKPMANDANT"].ToString();
                     cmd.Parameters.Add("VKPAUFKRS", OracleType.Char).Value = aukrs;
                     cmd.Parameters.Add("VKPAUFLFD", OracleType.Char).Value = aulfd;
                     cmd.Parameters.Add("VKPAUFPOS", OracleType.Char).Value = aupos;
@@ -367,7 +369,7 @@ namespace WPFExcelReport
                     }
 
                     if (System.Linq.Enumerable.Count(strContent.Trim()) == 0) { strContent = "."; }
-                    if (strContent == user && i == 0) { break; }
+                    if (i == 0) { break; }
                     strContent = ConvertGB2312To8859P1(strContent);
                     strContent = Left(strContent+ "                                                                                " ,80);
                     cmd.CommandText = "SELECT COUNT(*)  AS NUMEXIST FROM TXTKON  WHERE TXTKMANDANT='" + MANDANT + "' AND TXTKPIND=" + iTxtind + " AND TXTKPOS="+(i * 10).ToString();
@@ -555,12 +557,12 @@ namespace WPFExcelReport
                                     switch (ikon)
                                     {
                                         case "310":
-                                            connum = 2;
+                                            connum = Math.Max(connum, 2);
                                             myItem["EDIT_TE"] = fieldValue; break;
                                         case "320":
-                                            myItem["EDIT_TEM"] = fieldValue; connum = 3; break;
+                                            myItem["EDIT_TEM"] = fieldValue; connum = Math.Max(connum, 3); break;
                                         case "330":
-                                            connum = 4; myItem["EDIT_EK"] = fieldValue; break;
+                                            connum = Math.Max(connum, 4); myItem["EDIT_EK"] = fieldValue; break;
 
                                     }
                                 }
@@ -629,6 +631,11 @@ namespace WPFExcelReport
                     dsResult.Merge(GetVKPOS(myItem));
                 }
                 //获取备注 
+                if (dsResult.Tables["VKPOS"] == null)
+                {
+                    EventDispatcher.Instance.RaiseStatus("查询完成", StatusEventType.End);
+                    return dsResult;
+                }
                 DataRow newRow = dsResult.Tables["VKPOS"].Clone().NewRow();
                 newRow["VKPMANDANT"] = dwVKKOPF["VKKMANDANT"];
                 newRow["VKPAUFKRS"] = dwVKKOPF["VKKAUFKRS"];

@@ -4,6 +4,7 @@ using System.Data.OracleClient;
 using System.IO;
 using System.Linq;
 using System.Security;
+using System.Threading.Tasks;
 using WPFExcelReport;
 using Xunit;
 
@@ -134,5 +135,8 @@ public class VKPOSDataTests
         Assert.Equal("LI", line["PVKTTXT31"]);
         DataTable technical = data.ListVKPOS(Criteria("VKPNEUDAT", "20261213")).Tables["EDIT_TE"];
         Assert.Equal("LI      ", technical.Select("VKPAUFLFD = '000101' AND VKPAUFPOS = '030'").Single()["EDIT_TE"]);
+
+        // The query's claim of every note line (no group) ends for a blank user too.
+        Assert.True(Task.Run(() => data.UpdateTXTKON(lines.Tables["VKPOS"], "        ", "ALL")).Wait(TimeSpan.FromSeconds(60)));
     }
 }
