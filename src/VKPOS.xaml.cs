@@ -342,9 +342,14 @@ namespace WPFExcelReport
                 }
                 setUI.Merge(setResult);
                 String st;
-                // Each owner name is padded to 8 characters to match the UserID form set at login.
-                // "AB" becomes "AB      ". The text is not uppercased here, so stored owners must
-                // already be in the login's case to match.
+                // The previous order's owners are dropped first, so a group with no owner here is
+                // free to edit. Each owner name is padded to 8 characters to match the UserID form
+                // set at login. "AB" becomes "AB      ". The text is not uppercased here, so stored
+                // owners must already be in the login's case to match.
+                foreach (EDIT_TXTKON ext in XEditablelines)
+                {
+                    ext.UserID = "";
+                }
                 foreach (DataRow dr in setUI.Tables["VKPOS"].Rows)
                 {
                     st = dr["KVKTTXT31"].ToString().Trim();
@@ -390,8 +395,8 @@ namespace WPFExcelReport
         #region Events
         /// <summary>
         /// One handler serves all four group buttons. Tag names the group and Content toggles
-        /// between edit and save mode. UserGroup holds the group chosen on the edit click and is
-        /// reused on the save click.
+        /// between edit and save mode. The save click writes and locks the group of the button
+        /// clicked, whichever group was edited last.
         /// </summary>
         private void btnUpload_Click(object sender, RoutedEventArgs e)
         {
@@ -403,9 +408,9 @@ namespace WPFExcelReport
                 {
                     // Writes the notes before locking the fields, then re-queries so the screen
                     // and ownership reflect what was stored.
-                    m_Data.UserGroup = UserGroup;
-                    m_Data.UpdateTXTKON(setUI.Tables["VKPOS"], m_Data.UserID, UserGroup);
-                    EndEdit(UserGroup);
+                    m_Data.UserGroup = myUserGroup;
+                    m_Data.UpdateTXTKON(setUI.Tables["VKPOS"], m_Data.UserID, myUserGroup);
+                    EndEdit(myUserGroup);
                     myButton.Content = "编辑";
                     btnQuery_Click(null, null);
                 }
@@ -443,14 +448,11 @@ namespace WPFExcelReport
         /// </summary>
         public void GenerateReport(String PrintType)
         {
-            // Every process named EXCEL is terminated first, including workbooks the user has open
-            // in other Excel windows.
-            System.Diagnostics.Process[] myProcesses;
-            myProcesses = System.Diagnostics.Process.GetProcessesByName("EXCEL");
-
-            foreach (Process myProcess in myProcesses)
+            // Only the Excel that the last report started is closed first; the user's other Excel
+            // windows stay open.
+            if (m_DataX != null)
             {
-                myProcess.Kill();
+                m_DataX.exAgent._app.Quit();
             }
 
             using (new WPFExcelReport.Events.LongOperation(this, "读取符合条件的记录"))

@@ -1,6 +1,6 @@
 // Stand-in for Excel, which cannot be had here: Microsoft.VisualBasic's CreateObject("Excel.Application")
 // gives this class where no Excel is installed. It does on .xls files, with NPOI, the work that
-// ExcelAgent asks of Excel. Printing and showing touch no device: the saved file stays as it is.
+// ExcelAgent asks of Excel. Printing, showing and quitting touch no device: the saved file stays as it is.
 using System;
 using System.IO;
 using System.Runtime.InteropServices;
@@ -15,6 +15,10 @@ namespace ExcelStub
         public bool Visible;
         public bool DisplayAlerts = true;
         public Workbooks Workbooks = new Workbooks();
+
+        public void Quit()
+        {
+        }
     }
 
     public class Workbooks
