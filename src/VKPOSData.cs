@@ -32,14 +32,9 @@ namespace WPFExcelReport
         public DataSet GetVKKOPF(DataRow dwVKKOPF)
         {
             DataSet dsResult = new DataSet ();
-            DataSet dsLocal = new DataSet();
             DataSet dsDestination = new DataSet();
           
             DataTable dtDestination = null;
-            
-            string mandant =  dwVKKOPF["VKKMANDANT"].ToString().Trim();
-            string aukrs = dwVKKOPF["VKKAUFKRS"].ToString().Trim();
-            string auflf = dwVKKOPF["VKKAUFLFD"].ToString().Trim();
 
             try
             {
@@ -200,14 +195,13 @@ namespace WPFExcelReport
         public DataSet GetVKTXT(DataRow dwVKPOS, string type = "BEST",bool flagCreate  = true)
         {
             DataSet dsResult = new DataSet ();
-            DataSet dsLocal = new DataSet();
             DataSet dsDestination = new DataSet();
 
             DataTable dtDestination = null;
             string aukrs = dwVKPOS["VKPAUFKRS"].ToString().Trim();
             string aulfd = dwVKPOS["VKPAUFLFD"].ToString().Trim();
             string aupos = dwVKPOS["VKPAUFPOS"].ToString().Trim();
-            string vkaid = aukrs + aulfd + aupos;;
+            string vkaid = aukrs + aulfd + aupos;
             string textid = vkaid + type + "                                             ";
             
             try
@@ -232,7 +226,7 @@ namespace WPFExcelReport
                 {
                     if (flagCreate)
                     {
-                        dsDestination = InsertTXTIND(dwVKPOS); ;
+                        dsDestination = InsertTXTIND(dwVKPOS);
                         dsResult.Merge(dsDestination);
                         return dsResult;
                     }
@@ -287,7 +281,7 @@ namespace WPFExcelReport
              string aukrs = dwVKPOS["VKPAUFKRS"].ToString().Trim();
             string aulfd = dwVKPOS["VKPAUFLFD"].ToString().Trim();
             string aupos = dwVKPOS["VKPAUFPOS"].ToString().Trim();
-            string vkaid = aukrs + aulfd + aupos; ;
+            string vkaid = aukrs + aulfd + aupos;
             string textid = vkaid + type + "                                             ";
             string createTime  = DateTime.Now.Year.ToString () + Right("00"+DateTime.Now.Month.ToString (),2) +Right("00"+DateTime.Now.Day.ToString (),2) ;
             OracleCommand cmd = OracleDB.CreateCommand();
@@ -368,7 +362,7 @@ namespace WPFExcelReport
                         strContent = dwVKPOS[sName].ToString();
                     }
 
-                    if (System.Linq.Enumerable.Count(strContent.Trim()) == 0) { strContent = "."; }
+                    if (strContent.Trim().Length == 0) { strContent = "."; }
                     if (i == 0) { break; }
                     strContent = ConvertGB2312To8859P1(strContent);
                     strContent = Left(strContent+ "                                                                                " ,80);
@@ -496,7 +490,7 @@ namespace WPFExcelReport
                     string fieldName = "";
                     string fieldValue = "";
                     string vkaid = "";
-                    string vkatyp = "";
+                    string textid = "";
                     int connum = 0;
                     foreach (DataRow myItem in dtDestination.Rows)
                     {
@@ -517,13 +511,13 @@ namespace WPFExcelReport
                         vkaid = myItem["VKPAUFKRS"].ToString().Trim()
                               + myItem["VKPAUFLFD"].ToString().Trim()
                               +  "000";
-                        vkatyp = vkaid + "BEST" + "                                             ";
+                        textid = vkaid + "BEST" + "                                             ";
                         cmd.CommandText = "SELECT TXTKTEXT FROM TXTIND T "
                              + "LEFT JOIN TXTKON N ON T.TXTIMANDANT=N.TXTKMANDANT  "
                              + "AND TXTIPIND=TXTKPIND AND TXTKPOS='310'"
                              + "WHERE TXTIMANDANT='00' AND TXTITXTART='VKT' AND TXTISIND = :TXTISIND";
                         cmd.Parameters.Clear();
-                        cmd.Parameters.Add("TXTISIND", OracleType.Char).Value = vkatyp;
+                        cmd.Parameters.Add("TXTISIND", OracleType.Char).Value = textid;
                         dsTXT = this.Connect2Proxy(cmd);
                         if (dsTXT.Tables.Count > 0 && dsTXT.Tables[0].Rows.Count > 0)
                         {
@@ -537,13 +531,13 @@ namespace WPFExcelReport
                         vkaid = myItem["VKPAUFKRS"].ToString().Trim()
                               + myItem["VKPAUFLFD"].ToString().Trim()
                               + myItem["VKPAUFPOS"].ToString().Trim();
-                        vkatyp = vkaid + "BEST" + "                                             ";
+                        textid = vkaid + "BEST" + "                                             ";
                         cmd.CommandText = "SELECT TXTKPOS, TXTKTEXT FROM TXTIND T "
                              + "LEFT JOIN TXTKON N ON T.TXTIMANDANT=N.TXTKMANDANT  "
                              + "AND TXTIPIND=TXTKPIND AND TXTKPOS in ('310','320','330')"
                              + "WHERE TXTIMANDANT='00' AND TXTITXTART='VKT' AND TXTISIND = :TXTISIND";
                         cmd.Parameters.Clear();
-                        cmd.Parameters.Add("TXTISIND", OracleType.Char).Value = vkatyp;
+                        cmd.Parameters.Add("TXTISIND", OracleType.Char).Value = textid;
                         dsTXT = this.Connect2Proxy(cmd);
                         if (dsTXT.Tables.Count > 0)
                         {
@@ -612,8 +606,6 @@ namespace WPFExcelReport
         {
             DataSet dsResult = new DataSet();
             DataSet dsSub = new DataSet();
-
-            DataSet dsSubSub = new DataSet();
             DataSet dsDestination = new DataSet();
 
             try
@@ -643,20 +635,20 @@ namespace WPFExcelReport
                 newRow["VKPAUFPOS"] = "000";
                 dsDestination = GetVKTXT(newRow,"BEST",checkVK07 );
 
-                    foreach (DataRow myItem2 in dsResult.Tables["VKPOS"].Rows)
+                    foreach (DataRow rowVKPOS in dsResult.Tables["VKPOS"].Rows)
                     {
-                        myItem2["KTXTIPIND"] = newRow["KTXTIPIND"];
+                        rowVKPOS["KTXTIPIND"] = newRow["KTXTIPIND"];
                     }
 
-                    foreach (DataRow rowknon in dsDestination.Tables["TXTKON"].Rows)
+                    foreach (DataRow rowTXTKON in dsDestination.Tables["TXTKON"].Rows)
                     {
-                        int i = Convert.ToInt32(rowknon["TXTKPOS"].ToString().Trim()) / 10;
+                        int i = Convert.ToInt32(rowTXTKON["TXTKPOS"].ToString().Trim()) / 10;
                         string sidx = Right("0" + i.ToString(), 2);
                         string txtsidx = Left("KVKTTXT" + sidx, 9);
                         foreach (DataRow rowItem in dsResult.Tables["VKPOS"].Rows)
                         {
-                            rowItem[txtsidx] = rowknon["TXTKTEXT"];
-                            rowItem["KTXTIPIND"] = rowknon["TXTIPIND"];
+                            rowItem[txtsidx] = rowTXTKON["TXTKTEXT"];
+                            rowItem["KTXTIPIND"] = rowTXTKON["TXTIPIND"];
                         }
                     }
                     EventDispatcher.Instance.RaiseStatus  ("查询完成" , StatusEventType.End  );
