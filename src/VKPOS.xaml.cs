@@ -3,8 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.OracleClient;
-using System.Diagnostics;
-using System.Diagnostics;
 using System.Linq;
 using System.Security.Cryptography;
 using System.Windows;
@@ -46,10 +44,7 @@ namespace WPFExcelReport
         public OracleCommand orlReadCommand = new OracleCommand();
         private DataRow dwUI;
         private VKPOSReport m_rpt;
-        private ExcelX.ExcelLib.ExcelAgent m_exAgent;
-        private DataSet setANINFOR = new DataSet();
         private DataTable tableUI;
-        private DataTable tableVKPOS;
         private String UserGroup;
         public ArrayList XEditablelines;
         public VKPOS()
@@ -134,10 +129,10 @@ namespace WPFExcelReport
         {
             try
             {
-                IEnumerable<EDIT_TXTKON> etxtox = from EDIT_TXTKON ext in XEditablelines
+                IEnumerable<EDIT_TXTKON> groupEntries = from EDIT_TXTKON ext in XEditablelines
                                                   where ext.UserGroup == usergroup
                                                   select ext;
-                foreach (EDIT_TXTKON e in etxtox)
+                foreach (EDIT_TXTKON e in groupEntries)
                 {
                     e.UserID = userID;
                 }
@@ -158,10 +153,10 @@ namespace WPFExcelReport
             Boolean retflag = false;
             try
             {
-                IEnumerable<EDIT_TXTKON> etxtox = from EDIT_TXTKON ext in XEditablelines
+                IEnumerable<EDIT_TXTKON> groupEntries = from EDIT_TXTKON ext in XEditablelines
                                                   where ext.UserGroup == usergroup
                                                   select ext;
-                foreach (EDIT_TXTKON e in etxtox)
+                foreach (EDIT_TXTKON e in groupEntries)
                 {
                     // An empty owner ends the check at once, so later entries in the group are not
                     // compared.
@@ -183,7 +178,7 @@ namespace WPFExcelReport
 
                 // Fields are only ever switched from read-only to editable here. Names with no
                 // matching TextBox are skipped.
-                foreach (EDIT_TXTKON e in etxtox)
+                foreach (EDIT_TXTKON e in groupEntries)
                 {
                     foreach (string s in e.EditibleLine)
                     {
@@ -209,10 +204,10 @@ namespace WPFExcelReport
         {
             try
             {
-                IEnumerable<EDIT_TXTKON> etxtox = from EDIT_TXTKON ext in XEditablelines
+                IEnumerable<EDIT_TXTKON> groupEntries = from EDIT_TXTKON ext in XEditablelines
                                                   where ext.UserGroup == usergroup
                                                   select ext;
-                foreach (EDIT_TXTKON e in etxtox)
+                foreach (EDIT_TXTKON e in groupEntries)
                 {
                     foreach (string s in e.EditibleLine)
                     {
@@ -283,9 +278,6 @@ namespace WPFExcelReport
                 proxy = dicParamater["proxy"] as IntexReptServBLClient;
 
                 txtUserID.Text = dicParamater["User"] as string;
-                foreach (char x in (dicParamater["Pwd"] as string).ToCharArray())
-                {
-                }
                 txtPassword.Password = dicParamater["Pwd"] as string;
 
                 // The command carries one "OrdNum" parameter starting as an empty string.
@@ -326,11 +318,11 @@ namespace WPFExcelReport
                     dwUI = tableUI.NewRow();
                 }
                 m_Data.checkVK07 = checkVK07;
-                String VKKMANDANT = txtMANDANT.Text.ToString();
-                String VKKAUFKRS = txtKRS.Text.ToString();
+                String VKKMANDANT = txtMANDANT.Text;
+                String VKKAUFKRS = txtKRS.Text;
                 // Pads the running number to 6 digits: "123" becomes "000123". Longer input keeps
                 // only its last 6 characters.
-                String VKKAUFLFD = m_Data.Right("000000" + txtLFD.Text.ToString(), 6);
+                String VKKAUFLFD = m_Data.Right("000000" + txtLFD.Text, 6);
 
                 dwUI["VKKMANDANT"] = VKKMANDANT;
                 dwUI["VKKAUFKRS"] = VKKAUFKRS;
@@ -404,7 +396,7 @@ namespace WPFExcelReport
             {
                 Button myButton = sender as Button;
                 String myUserGroup = myButton.Tag as String;
-                if (myButton.Content == "保存")
+                if (myButton.Content as String == "保存")
                 {
                     // Writes the notes before locking the fields, then re-queries so the screen
                     // and ownership reflect what was stored.
@@ -432,14 +424,12 @@ namespace WPFExcelReport
 
         private void btnPrint_Click(object sender, RoutedEventArgs e)
         {
-            String PrintType = "DirectPrint";
-            GenerateReport(PrintType);
+            GenerateReport("DirectPrint");
         }
 
         private void btnPrintPreview_Click(object sender, RoutedEventArgs e)
         {
-            String PrintType = "OpenExcel";
-            GenerateReport(PrintType);
+            GenerateReport("OpenExcel");
         }
 
         /// <summary>
@@ -493,8 +483,6 @@ namespace WPFExcelReport
             DataRowView dv = null;
             try
             {
-                ItemsControl ic = sender as ItemsControl;
-                CollectionView cv = (CollectionView)CollectionViewSource.GetDefaultView(ic.ItemsSource);
                 // A selection that only removes items does nothing.
                 if (e.AddedItems.Count > 0)
                 {
@@ -523,9 +511,9 @@ namespace WPFExcelReport
             String mandant = txtMANDANT.Text.ToUpper();
             // The user ID is uppercased and padded or cut to exactly 8 characters. "ab" becomes
             // "AB      ". This stored form is what StartEdit compares against.
-            string item1 = m_Data.Left(txtUserID.Text.ToUpper() + "        ", 8);
+            string userID = m_Data.Left(txtUserID.Text.ToUpper() + "        ", 8);
             var secPswd = txtPassword.SecurePassword;
-            DataSet dsx = m_Data.LogIn(mandant, item1, secPswd);
+            DataSet dsx = m_Data.LogIn(mandant, userID, secPswd);
             // With no matching row the method returns silently and leaves the screen unchanged.
             if (dsx.Tables.Count > 0)
             {
@@ -538,13 +526,13 @@ namespace WPFExcelReport
                 btnQuery.IsEnabled = true;
                 btnLogIn.Content = dr["HRVNAME"].ToString().Trim() + dr["HRNNAME"].ToString().Trim();
                 // Record Settings
-                m_Data.UserID = item1;
+                m_Data.UserID = userID;
                 m_Data.MANDANT = mandant;
                 m_Data.SPRACHKZ = txtSPRACHKZ.Text.Trim();
                 // A fresh criteria row carries only the date, so the order list covers all orders
                 // of that day.
                 dwUI = tableUI.NewRow();
-                dwUI["VKPNEUDAT"] = txtDATE.Text.ToString().Trim();
+                dwUI["VKPNEUDAT"] = txtDATE.Text.Trim();
                 using (new WPFExcelReport.Events.LongOperation(this, "读取符合条件的记录"))
                 {
                     dsx = m_Data.ListVKPOS(dwUI);
@@ -588,7 +576,7 @@ namespace WPFExcelReport
             try
             {
                 dwUI = tableUI.NewRow();
-                dwUI["VKPNEUDAT"] = txtDATE.Text.ToString().Trim();
+                dwUI["VKPNEUDAT"] = txtDATE.Text.Trim();
                 using (new WPFExcelReport.Events.LongOperation(this, "读取符合条件的记录"))
                 {
                     setResult = m_Data.ListVKPOS(dwUI);
