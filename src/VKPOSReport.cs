@@ -10,14 +10,12 @@ namespace WPFExcelReport
 {
     public class VKPOSReport: BaseReport
     {
-        private string filePath      = Path.Combine(PathHelper.ApplicationPath, @"Report\ZENVAREL\ZENVARELPlanningReport.xls");
         public VKPOSReport()
             : base()
         {
         }
         private string strCompany    = "ZENVAREL";
         private string strExcelFile  = "";
-        private string sheetName     = "";
         private string Standard      = "VKPOS";
         public VKPOSReport(Dictionary<string, object> dicParamater)
             : base(dicParamater)
@@ -41,7 +39,7 @@ namespace WPFExcelReport
         {
             try
             {
-                int xColumn                            = xStart;
+                int xRow                               = xStart;
                 int yColumn                            = yStart;
                 // Every column of WGFSUM is written in table order, one row per data row, starting
                 // at row xStart and column yStart.
@@ -51,15 +49,15 @@ namespace WPFExcelReport
                     yColumn                            = yStart;
                     foreach(DataColumn dc in dtDetail.Columns)
                     {
-                        exAgent.SetCellValue(xColumn , yColumn , dr[dc.ColumnName].ToString());
+                        exAgent.SetCellValue(xRow , yColumn , dr[dc.ColumnName].ToString());
                         yColumn ++;
                     }
-                    xColumn    ++;
+                    xRow       ++;
                 }
 
                 // Detail rows always start at row 505, after the 5 to 500 band that HideNullRows
                 // scans, so they are never hidden by it.
-                xColumn     = 505;
+                xRow        = 505;
                 yStart      = 1;
                 dtDetail    = setSoruce.Tables["WBBEW"];
                 foreach(DataRow dr in dtDetail.Rows)
@@ -67,10 +65,10 @@ namespace WPFExcelReport
                     yColumn    = yStart;
                     foreach(string col in columns)
                     {
-                        exAgent.SetCellValue(xColumn , yColumn , dr[col].ToString());
+                        exAgent.SetCellValue(xRow , yColumn , dr[col].ToString());
                         yColumn ++;
                     }
-                    xColumn    ++;
+                    xRow       ++;
                 }
                 HideNullRows();
             }
@@ -84,24 +82,21 @@ namespace WPFExcelReport
         {
             try
             {
-                int iHideCount      = 0;
-                int hideColumnStart = 1;
-                int hideColumnEnd   = 1;
-                int Row             = 1;
+                int hideRowStart    = 1;
+                int hideRowEnd      = 1;
 
                 object   obj        = exAgent.GetCellValue(1, 1);
-                hideColumnStart      = 5;
-                hideColumnEnd        = 500;
+                hideRowStart         = 5;
+                hideRowEnd           = 500;
                 int Column           = 6;
                 int Column2          = 7;
-                for(int i = hideColumnStart; i <= hideColumnEnd; i++)
+                for(int i = hideRowStart; i <= hideRowEnd; i++)
                 {
                     // Reads columns 6 to 7 of row i trimmed; only an exact "0" hides the row,
                     // while empty or "0.00" stay visible.
                     obj              = exAgent.GetRangeValue(i, i, Column, Column2).Trim();
                     if ((string)obj  == "0")
                     {
-                        iHideCount ++;
                         exAgent.HideRows(i , Column , i , Column2);
                     }
                 }
@@ -116,8 +111,6 @@ namespace WPFExcelReport
         public override void WriteExcelReport(string fileType)
         {
             string exFilePath                      = "";
-            string xlsSheeName                     = "";
-            string Standard                        = "VKPOS";
 
             strExcelFile                           = "ZENVAREL\\ZENVARELInventory.xls";
             string fileName                        = Path.Combine(PathHelper.ApplicationPath, @"Report\" + strExcelFile);
@@ -128,8 +121,7 @@ namespace WPFExcelReport
             string strNewSheetName                 ;
             strNewSheetName                        = DateTime.Now.Year.ToString() + DateTime.Now.Month.ToString("00") + DateTime.Now.Day.ToString("00");
             exFilePath                             = @"Warehouse\每日成品布进仓" + strNewSheetName + ".xls";
-            xlsSheeName                            = strNewSheetName;
-            exAgent.CreateNewSheet(exFilePath , Standard , xlsSheeName, "");
+            exAgent.CreateNewSheet(exFilePath , Standard , strNewSheetName, "");
             // Summary rows start at row 5, column 3; the xStart and yStart defaults of 2 and 1 are
             // not used here.
             FillInExcelData(this.columns, this.dsSource, 5, 3);
